@@ -1,0 +1,60 @@
+using System;
+using System.Linq;
+using System.Net;
+
+namespace EnvironmentSettings
+{
+    public class EC2EnvironmentReader
+    {
+       
+        public string GetTagValue(string tagName)
+        {
+            return GetTag(GetCurrentInstanceId(), tagName);
+        }
+
+        public bool IsEc2()
+        {
+            try
+            {
+                HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create("http://169.254.169.254");
+                webRequest.Method = "HEAD";
+                var response = webRequest.GetResponse() as HttpWebResponse;
+                response.Close();
+                return response.StatusCode == HttpStatusCode.OK;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        private string GetCurrentInstanceId()
+        {
+            var instanceId = Amazon.EC2.Util.EC2Metadata.InstanceId;
+            return instanceId;
+        }
+
+        private string GetCurrentRegion()
+        {
+            var region = Amazon.EC2.Util.EC2Metadata.AvailabilityZone;
+            region = region.Substring(0, region.Length - 1);
+            return region;
+        }
+
+        private string GetTag(string instanceId, string key)
+        {
+            var client = new Amazon.EC2.AmazonEC2Client(Amazon.RegionEndpoint.GetBySystemName(this.GetCurrentRegion()));
+            var request = new Amazon.EC2.Model.DescribeInstancesRequest();
+            request.InstanceIds.Add(instanceId);
+            var response = client.DescribeInstances(request);
+
+            // could be null if the EC2 instance doesn't exist, if the tag doesn't exist,
+            // or if the EC2's tag value is the empty string
+            return response.Reservations
+                .SelectMany(reservation => reservation.Instances)
+                .Select(instance => instance.Tags.FirstOrDefault(t => string.Equals(t.Key, key, StringComparison.OrdinalIgnoreCase)))
+                .Select(tagValue => tagValue == null ? null : (string.IsNullOrWhiteSpace(tagValue.Value) ? null : tagValue.Value))
+                .FirstOrDefault();
+        }
+    }
+}
