@@ -30,23 +30,24 @@ namespace EnvironmentSettings
 
         private string GetCurrentInstanceId()
         {
-            var instanceId = Amazon.EC2.Util.EC2Metadata.InstanceId;
+            var instanceId = Amazon.Util.EC2InstanceMetadata.InstanceId;
             return instanceId;
         }
 
         private string GetCurrentRegion()
         {
-            var region = Amazon.EC2.Util.EC2Metadata.AvailabilityZone;
+            var region = Amazon.Util.EC2InstanceMetadata.AvailabilityZone;
             region = region.Substring(0, region.Length - 1);
             return region;
         }
 
         private string GetTag(string instanceId, string key)
         {
+            Amazon.AWSConfigs.InitializeCollections = true;
             var client = new Amazon.EC2.AmazonEC2Client(Amazon.RegionEndpoint.GetBySystemName(this.GetCurrentRegion()));
             var request = new Amazon.EC2.Model.DescribeInstancesRequest();
             request.InstanceIds.Add(instanceId);
-            var response = client.DescribeInstances(request);
+            var response = client.DescribeInstancesAsync(request).Result;
 
             // could be null if the EC2 instance doesn't exist, if the tag doesn't exist,
             // or if the EC2's tag value is the empty string
