@@ -1,4 +1,4 @@
-# Checks Get-MyTag through the built module, against the EC2 stand-in in stubs/ec2.py.
+# Checks Get-MyTag and IsEc2 through the built module, against the EC2 stand-in in stubs/ec2.py.
 $ErrorActionPreference = 'Stop'
 $root = Split-Path $PSScriptRoot
 $port = 8765
@@ -18,6 +18,9 @@ Check 'a tag is found whatever the case of its key' { (Get-MyTag -Name name) -eq
 Check 'a missing tag is null' { $null -eq (Get-MyTag -Name Nope) }
 Check 'a blank tag is null' { $null -eq (Get-MyTag -Name Owner) }
 Check 'an empty name is refused' { try { Get-MyTag -Name '' } catch [Management.Automation.ParameterBindingException] { $true } }
-Stop-Process $stub
+$reader = [EnvironmentSettings.EC2EnvironmentReader]::new()
+Check 'IsEc2 while the metadata service answers' { $reader.IsEc2() }
+Stop-Process $stub; $stub.WaitForExit()
+Check 'IsEc2 when nothing answers' { -not $reader.IsEc2() }
 "$passed passed, $failed failed"
 exit [int]($failed -gt 0)

@@ -16,11 +16,12 @@ namespace EnvironmentSettings
         {
             try
             {
-                HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create("http://169.254.169.254");
+                HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(Amazon.Util.EC2InstanceMetadata.ServiceEndpoint);
                 webRequest.Method = "HEAD";
                 var response = webRequest.GetResponse() as HttpWebResponse;
+                var statusCode = response.StatusCode;
                 response.Close();
-                return response.StatusCode == HttpStatusCode.OK;
+                return statusCode == HttpStatusCode.OK;
             }
             catch
             {
