@@ -31,8 +31,7 @@ namespace EnvironmentSettings
 
         private string GetCurrentInstanceId()
         {
-            var instanceId = Amazon.Util.EC2InstanceMetadata.InstanceId;
-            return instanceId;
+            return Amazon.Util.EC2InstanceMetadata.InstanceId;
         }
 
         private string GetCurrentRegion()
