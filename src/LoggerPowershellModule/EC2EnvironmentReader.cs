@@ -54,7 +54,7 @@ namespace EnvironmentSettings
             return response.Reservations
                 .SelectMany(reservation => reservation.Instances)
                 .Select(instance => instance.Tags.FirstOrDefault(t => string.Equals(t.Key, key, StringComparison.OrdinalIgnoreCase)))
-                .Select(tagValue => tagValue == null ? null : (string.IsNullOrWhiteSpace(tagValue.Value) ? null : tagValue.Value))
+                .Select(tag => tag == null ? null : (string.IsNullOrWhiteSpace(tag.Value) ? null : tag.Value))
                 .FirstOrDefault();
         }
     }
